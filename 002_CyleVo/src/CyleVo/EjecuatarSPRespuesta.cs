@@ -473,7 +473,7 @@ namespace CyleVo
                     );
                     if (datosRespuesta.bandera != "0")
                     {
-                        throw new Exception(datosRespuesta.mensaje);
+                        throw new Excepciones.ResponseException(datosRespuesta.mensaje);
                     }
                     if (datosRespuesta.tablas.Tables.Count == 0)
                     {
@@ -491,7 +491,7 @@ namespace CyleVo
                     }
                     else
                     {
-                        throw new Exception("La tabla SP no contiene el sp que solicito");
+                        throw new Excepciones.SpNotFoundException("La tabla SP no contiene el sp que solicito");
                     }
                 }
                 return Sp;

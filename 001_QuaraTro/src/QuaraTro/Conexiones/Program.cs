@@ -23,7 +23,7 @@ namespace ConexionesServidor
                 { "json", "[{\"seleccionado\":0,\"idSysEmpresas\":10,\"idSysCPCentroCosto\":\"GLAZA01\",\"idBaseERP\":20,\"idPerfil\":19},{\"seleccionado\":1,\"idSysEmpresas\":10,\"idSysCPCentroCosto\":\"GLAZA02\",\"idBaseERP\":20,\"idPerfil\":19},{\"seleccionado\":1,\"idSysEmpresas\":10,\"idSysCPCentroCosto\":\"GLAZA03\",\"idBaseERP\":20,\"idPerfil\":19},{\"seleccionado\":1,\"idSysEmpresas\":10,\"idSysCPCentroCosto\":\"GLAZA04\",\"idBaseERP\":20,\"idPerfil\":19},{\"seleccionado\":1,\"idSysEmpresas\":10,\"idSysCPCentroCosto\":\"GLAZA05\",\"idBaseERP\":20,\"idPerfil\":19},{\"seleccionado\":1,\"idSysEmpresas\":10,\"idSysCPCentroCosto\":\"GLAZA06\",\"idBaseERP\":20,\"idPerfil\":19},{\"seleccionado\":1,\"idSysEmpresas\":11,\"idSysCPCentroCosto\":\"GLAGE01\",\"idBaseERP\":20,\"idPerfil\":19},{\"seleccionado\":1,\"idSysEmpresas\":11,\"idSysCPCentroCosto\":\"GLAGE02\",\"idBaseERP\":20,\"idPerfil\":19}]" }
             };
             dc.Ejecutar = "11";
-            dc.opcionTD = Opcion_Estructura_Datos.String;
+            dc.opcionTD = Opcion_Estructura_Datos.JSONS;
             dc.__IdUsuario = "132";
             try
             {

@@ -28,10 +28,10 @@ namespace ConexionesServidor
                     { "idBasesERP",IdBase }
                 };
                 dc.Ejecutar = "4";
-                dc.opcionTD = Opcion_Estructura_Datos.Json;
+                dc.opcionTD = Opcion_Estructura_Datos.D;
                 DatosRespuesta datosRes = BD_datosBase.Ejecutar(dc);
                 if (datosRes.bandera != "0")
-                    throw new Exception(datosRes.mensaje);
+                    throw new CyleVo.Excepciones.ResponseException(datosRes.mensaje);
                 datosBase = datosRes.DatosEnvio;
                 if (datosBase.Count == 0) throw new Exception("No existen datos de la base de datos");
                 BD_Sistema = new BaseDatos_MVC(
