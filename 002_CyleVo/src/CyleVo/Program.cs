@@ -5,7 +5,7 @@ namespace CyleVo
 {
     class Program
     {
-        public static void Main()
+        public static void Main(string[] args)
         {
             try
             {
@@ -22,10 +22,11 @@ namespace CyleVo
                 };
 
                 BaseDatos_MVC baseDatos_MVC = new BaseDatos_MVC(
-                    new DatosConexionSQL() { BaseDatos = "erpConfigurador", Contraseña = "<CONTRASEÑA>", Estancia = "servidor-sql.example\\INSTANCIA", Usuario = "usuario_app" }, 
+                    new DatosConexionSQL() { BaseDatos = "erpConfigurador", Contraseña = "<CONTRASEÑA>", Estancia = args.Length > 0 ? args[0] : "servidor-sql.example\\INSTANCIA", Usuario = "usuario_app" }, 
                     "c:/sam"
                 );
                 DatosRespuesta datosRespuesta = baseDatos_MVC.Ejecutar(datosConsulta);
+                Console.WriteLine(Newtonsoft.Json.JsonConvert.SerializeObject(datosRespuesta));
             }
             catch(Exception ex)
             {

@@ -13,7 +13,7 @@ namespace ConexionesServidor
             ConexionCreada c = new ConexionCreada(new DatosConexionSQL() {
                 BaseDatos = "erpConfigurador",
                 Contraseña = "<PASSWORD>",
-                Estancia = @"PROG-TEST\PROG",
+                Estancia = args.Length > 0 ? args[0] : @"PROG-TEST\PROG",
                 Usuario = "bases"
             }, "11");
             DatosConsulta dc = new DatosConsulta();
@@ -28,6 +28,7 @@ namespace ConexionesServidor
             try
             {
                 DatosRespuesta datosRES = c.BD_sistema.Ejecutar(dc);
+                Console.WriteLine(Newtonsoft.Json.JsonConvert.SerializeObject(datosRES));
             }
             catch (Exception e)
             {
