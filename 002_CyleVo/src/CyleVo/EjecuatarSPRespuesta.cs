@@ -67,6 +67,12 @@ namespace CyleVo
                         }
                         log = log + fecha + "_LogErrores.txt";
                     }
+                    if (dConsulta.__LogPeticion)
+                    {
+                        logPeticion = RutaDentroDeLog(RutaLog + "/log/" + dConsulta.__NombreSistema + "/" + dConsulta.__Controlador + "/" + dConsulta.__Vista + "/" + dConsulta.__IdUsuario + "/");
+                        Directory.CreateDirectory(logPeticion);
+                        logPeticion = logPeticion + DateTime.Now.ToString("dd.MM.yyyy") + "_SeguimientoPeticiones.txt";
+                    }
                     #endregion log
 
                     if (opcionConsulta == Opcion_Consulta.SinTablaSP)

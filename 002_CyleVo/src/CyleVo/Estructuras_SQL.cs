@@ -91,7 +91,7 @@ namespace CyleVo
 
                 numeroTabla = numeroTabla + 1;
                 var TableJS = $" Table{(numeroTabla)}: {{ campos: { CamposJSON },  datos: { DatosJSONTabla } }} ";
-                DatosJSON += TableJS;
+                DatosJSON += (numeroTabla > 1 ? "," : "") + TableJS;
             }
             DatosJSON += " }";
             return DatosJSON;
