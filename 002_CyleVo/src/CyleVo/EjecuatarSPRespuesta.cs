@@ -46,6 +46,7 @@ namespace CyleVo
             Estructuras.DatosRespuesta datosRespuesta = new Estructuras.DatosRespuesta();
             string log = "";
             string logPeticion = "";
+            string carpetaPeticion = "";
             ConexionSQL conexionSQL = new ConexionSQL(this);
             using (SqlConnection ConLocal = conexionSQL.SQLCon)
             {
@@ -69,9 +70,13 @@ namespace CyleVo
                     }
                     if (dConsulta.__LogPeticion)
                     {
-                        logPeticion = RutaDentroDeLog(RutaLog + "/log/" + dConsulta.__NombreSistema + "/" + dConsulta.__Controlador + "/" + dConsulta.__Vista + "/" + dConsulta.__IdUsuario + "/");
-                        Directory.CreateDirectory(logPeticion);
-                        logPeticion = logPeticion + DateTime.Now.ToString("dd.MM.yyyy") + "_SeguimientoPeticiones.txt";
+                        carpetaPeticion = RutaDentroDeLog(RutaLog + "/log/" + dConsulta.__NombreSistema + "/" + dConsulta.__Controlador + "/" + dConsulta.__Vista + "/" + dConsulta.__IdUsuario + "/");
+
+                        if (!Directory.Exists(carpetaPeticion))
+                        {
+                            Directory.CreateDirectory(carpetaPeticion);
+                        }
+                        logPeticion = carpetaPeticion + DateTime.Now.ToString("dd.MM.yyyy") + "_SeguimientoPeticiones.txt";
                     }
                     #endregion log
 
@@ -302,22 +307,13 @@ namespace CyleVo
                         string hora = DateTime.Now.ToString("dd.MM.yyyy_hh.mm.ss.fff");
                         string logJson = "";
 
-                        logPeticion = RutaDentroDeLog(RutaLog + "/log/" + dConsulta.__NombreSistema + "/" + dConsulta.__Controlador + "/" + dConsulta.__Vista + "/" + dConsulta.__IdUsuario + "/");
-
-                        if (!Directory.Exists(logPeticion))
-                        {
-                            Directory.CreateDirectory(logPeticion);
-                        }
-
-                        logJson = logPeticion + fecha + "\\";
+                        logJson = carpetaPeticion + fecha + "\\";
                         if (!Directory.Exists(logJson))
                         {
                             Directory.CreateDirectory(logJson);
                         }
 
                         logJson = logJson + hora + ".json";
-
-                        logPeticion = logPeticion + fecha + "_SeguimientoPeticiones.txt";
 
 
                         FilaLogPeticion filaLog = new FilaLogPeticion()
