@@ -187,7 +187,7 @@ namespace SqlServer
                 return false;
             }
             EnvChange(w, 1, BVarChar(baseDatos), BVarChar(""));
-            EnvChange(w, 7, new byte[] { 5, 0x09, 0x04, 0xD0, 0x00, 0x34 }, new byte[] { 0 });
+            EnvChange(w, 7, [5, .. Intercalacion], [0]);
             EnvChange(w, 4, BVarChar(paquetePedido.ToString()), BVarChar(tamañoPaquete.ToString()));
             byte[] programa = BVarChar("Microsoft SQL Server");
             w.Write((byte)0xAD);
