@@ -141,11 +141,13 @@ namespace Pruebas
                 Ejecutar = "procedimientosAlmacenados_CRUD"
             });
             DatosRespuesta conBandera = sp.ProcesarConsulta_TablaSP_TablaRespuesta(MenuUsuario("132", Opcion_Estructura_Datos.T));
+            DatosRespuesta soloBandera = sp.ProcesarConsulta_SinTablaSP_TablaRespuesta(new DatosConsulta { Ejecutar = "prueba_soloBandera" });
 
             Assert.Equal(("-1", "No se encotraron tablas de respuesta"), (ninguna.bandera, ninguna.mensaje));
             Assert.Equal(("-1", "El sp no contiene la tabla respuesta"), (sinBandera.bandera, sinBandera.mensaje));
             Assert.Equal("0", conBandera.bandera);
             Assert.Equal(2, conBandera.tablas.Tables.Count);
+            Assert.Equal(("-1", "--"), (soloBandera.bandera, soloBandera.mensaje));
         }
 
         [Fact]
@@ -163,6 +165,8 @@ namespace Pruebas
                 Ejecutar = "procedimientosAlmacenados_CRUD",
                 opcionTD = Opcion_Estructura_Datos.T
             });
+            DatosRespuesta soloMensaje = sp.ProcesarConsulta_SinTablaSP_TablaRespuestaOpcional(new DatosConsulta { Ejecutar = "prueba_soloMensaje", opcionTD = Opcion_Estructura_Datos.T });
+            DatosRespuesta soloBandera = sp.ProcesarConsulta_SinTablaSP_TablaRespuestaOpcional(new DatosConsulta { Ejecutar = "prueba_soloBandera" });
 
             Assert.Equal(("0", "Respuesta correcta"), (todas.bandera, todas.mensaje));
             Assert.Equal(3, todas.tablas.Tables.Count);
@@ -171,6 +175,9 @@ namespace Pruebas
             Assert.Empty(ninguna.tablas.Tables);
             Assert.Equal(("0", "--"), (sinBandera.bandera, sinBandera.mensaje));
             Assert.Single(sinBandera.tablas.Tables);
+            Assert.Equal(("0", "Solo mensaje"), (soloMensaje.bandera, soloMensaje.mensaje));
+            Assert.Empty(soloMensaje.tablas.Tables);
+            Assert.Equal(("-1", "--"), (soloBandera.bandera, soloBandera.mensaje));
         }
 
         [Fact]
@@ -199,10 +206,16 @@ namespace Pruebas
         [Fact]
         public void LoginRechazado()
         {
-            BaseDatos_MVC bd = new BaseDatos_MVC("127.0.0.1", "otra", "erpConfigurador", "usuario_app");
+            string rutaLog = CarpetaNueva();
+            BaseDatos_MVC bd = new BaseDatos_MVC("127.0.0.1", "otra", "erpConfigurador", "usuario_app", rutaLog);
 
-            SqlException ex = Assert.Throws<SqlException>(() => bd.Ejecutar(MenuUsuario("132", Opcion_Estructura_Datos.T)));
+            DatosRespuesta respuesta = bd.Ejecutar(MenuUsuario("132", Opcion_Estructura_Datos.T));
+            SqlException ex = Assert.Throws<SqlException>(() => bd.Ejecutar(MenuUsuario("132", Opcion_Estructura_Datos.T), true));
+
+            Assert.Equal(("-2", "Login failed for user 'usuario_app'."), (respuesta.bandera, respuesta.mensaje));
             Assert.Equal("Login failed for user 'usuario_app'.", ex.Message);
+            string log = File.ReadAllText(Path.Combine(rutaLog, "log", "Pruebas", "132", DateTime.Now.ToString("dd.MM.yyyy") + "_LogErrores.txt"));
+            Assert.Contains("=============Mensaje del error=============\nLogin failed for user 'usuario_app'.\n", log);
         }
 
         [Fact]

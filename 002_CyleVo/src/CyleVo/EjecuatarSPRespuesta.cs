@@ -50,7 +50,6 @@ namespace CyleVo
             ConexionSQL conexionSQL = new ConexionSQL(this);
             using (SqlConnection ConLocal = conexionSQL.SQLCon)
             {
-                ConLocal.Open();
                 try
                 {
                     DataSet _collectionTablasDatos = new DataSet();
@@ -79,6 +78,7 @@ namespace CyleVo
                         logPeticion = carpetaPeticion + DateTime.Now.ToString("dd.MM.yyyy") + "_SeguimientoPeticiones.txt";
                     }
                     #endregion log
+                    ConLocal.Open();
 
                     if (opcionConsulta == Opcion_Consulta.SinTablaSP)
                     {
@@ -120,7 +120,7 @@ namespace CyleVo
                         if (_TablaDatosRespuesta.Columns.Contains("bandera"))
                         {
                             bandera = _FilaRespuesta["bandera"].ToString();
-                            mensaje = _FilaRespuesta["mensaje"]?.ToString() ?? "--";
+                            mensaje = (_TablaDatosRespuesta.Columns.Contains("mensaje") ? _FilaRespuesta["mensaje"] : null)?.ToString() ?? "--";
                             _collectionTablasDatos.Tables.RemoveAt(0);
                         }
                         else
@@ -176,8 +176,8 @@ namespace CyleVo
                                 var _FilaRespuesta = _TablaDatosRespuesta.Rows[0];
                                 if (_TablaDatosRespuesta.Columns.Contains("bandera") || _TablaDatosRespuesta.Columns.Contains("mensaje"))
                                 {
-                                    bandera = _FilaRespuesta["bandera"]?.ToString() ?? "0";
-                                    mensaje = _FilaRespuesta["mensaje"]?.ToString() ?? "--";
+                                    bandera = (_TablaDatosRespuesta.Columns.Contains("bandera") ? _FilaRespuesta["bandera"] : null)?.ToString() ?? "0";
+                                    mensaje = (_TablaDatosRespuesta.Columns.Contains("mensaje") ? _FilaRespuesta["mensaje"] : null)?.ToString() ?? "--";
                                     _collectionTablasDatos.Tables.RemoveAt(0);
                                 }
                                 else
