@@ -120,7 +120,7 @@ namespace CyleVo
                         if (_TablaDatosRespuesta.Columns.Contains("bandera"))
                         {
                             bandera = _FilaRespuesta["bandera"].ToString();
-                            mensaje = (_TablaDatosRespuesta.Columns.Contains("mensaje") ? _FilaRespuesta["mensaje"] : null)?.ToString() ?? "--";
+                            mensaje = _TablaDatosRespuesta.Columns.Contains("mensaje") ? _FilaRespuesta["mensaje"].ToString() : "--";
                             _collectionTablasDatos.Tables.RemoveAt(0);
                         }
                         else
@@ -176,8 +176,8 @@ namespace CyleVo
                                 var _FilaRespuesta = _TablaDatosRespuesta.Rows[0];
                                 if (_TablaDatosRespuesta.Columns.Contains("bandera") || _TablaDatosRespuesta.Columns.Contains("mensaje"))
                                 {
-                                    bandera = (_TablaDatosRespuesta.Columns.Contains("bandera") ? _FilaRespuesta["bandera"] : null)?.ToString() ?? "0";
-                                    mensaje = (_TablaDatosRespuesta.Columns.Contains("mensaje") ? _FilaRespuesta["mensaje"] : null)?.ToString() ?? "--";
+                                    bandera = _TablaDatosRespuesta.Columns.Contains("bandera") ? _FilaRespuesta["bandera"].ToString() : "0";
+                                    mensaje = _TablaDatosRespuesta.Columns.Contains("mensaje") ? _FilaRespuesta["mensaje"].ToString() : "--";
                                     _collectionTablasDatos.Tables.RemoveAt(0);
                                 }
                                 else
