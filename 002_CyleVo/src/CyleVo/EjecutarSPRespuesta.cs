@@ -305,9 +305,7 @@ namespace CyleVo
                     {
                         string fecha = DateTime.Now.ToString("dd.MM.yyyy");
                         string hora = DateTime.Now.ToString("dd.MM.yyyy_hh.mm.ss.fff");
-                        string logJson = "";
-
-                        logJson = carpetaPeticion + fecha + "\\";
+                        string logJson = carpetaPeticion + fecha + "\\";
                         if (!Directory.Exists(logJson))
                         {
                             Directory.CreateDirectory(logJson);
@@ -325,7 +323,7 @@ namespace CyleVo
                             SP = dConsulta.SPNombreReal,
                             Estatus = "Exitoso",
                             EstatusConexion = ConLocal.State.ToString(),
-                            ServerVersion = ConLocal.ServerVersion.ToString(),
+                            ServerVersion = ConLocal.ServerVersion,
                             Momento = hora
                         };
                         LogTXT.Crear(logPeticion, tiempoPeticion.GenerarLinea(filaLog));
@@ -484,12 +482,11 @@ namespace CyleVo
                     DataTable _dataTable = datosRespuesta.tablas.Tables[0];
                     foreach (DataRow row in _dataTable.Rows)
                     {
-                        string idString = row["idSP"]?.ToString();
-                        _listaSP.Add(idString, row["procedimientoAlmacenado"]?.ToString());
+                        _listaSP.Add(row["idSP"]?.ToString(), row["procedimientoAlmacenado"]?.ToString());
                     }
                     if (_listaSP.ContainsKey(Id))
                     {
-                        Sp = _listaSP[Id].ToString();
+                        Sp = _listaSP[Id];
                     }
                     else
                     {

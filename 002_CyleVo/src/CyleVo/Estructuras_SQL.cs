@@ -50,10 +50,9 @@ namespace CyleVo
             foreach (System.Data.DataTable tabla in tablas.Tables)
             {
                 List<string> titulosTabla = new List<string>();
-                string nombreTabla;
                 foreach (System.Data.DataColumn columna in tabla.Columns)
                 {
-                    titulosTabla.Add(columna.ColumnName.ToString());
+                    titulosTabla.Add(columna.ColumnName);
                 }
                 collectionDatosTabla = new List<Dictionary<string, object>>();
                 foreach (System.Data.DataRow row in tabla.Rows)
@@ -69,7 +68,6 @@ namespace CyleVo
                 miJsonIDTabla.Add("campos", titulosTabla);
                 miJsonIDTabla.Add("datos", collectionDatosTabla);
                 numeroTabla = numeroTabla + 1;
-                nombreTabla = tabla.TableName;
                 miJson.Add("Table" + numeroTabla, miJsonIDTabla);
             }
             return (miJson);
@@ -84,7 +82,7 @@ namespace CyleVo
                 titulosTabla = new List<string>();
                 foreach (System.Data.DataColumn columna in tabla.Columns)
                 {
-                    titulosTabla.Add(columna.ColumnName.ToString());
+                    titulosTabla.Add(columna.ColumnName);
                 }
                 var CamposJSON = Newtonsoft.Json.JsonConvert.SerializeObject(titulosTabla);
                 var DatosJSONTabla = Newtonsoft.Json.JsonConvert.SerializeObject(tabla);

@@ -8,8 +8,7 @@ namespace CyleVo.Log
         {
             try
             {
-                var res = Newtonsoft.Json.JsonConvert.SerializeObject(json);
-                LogTXT.Crear(ruta, res);
+                LogTXT.Crear(ruta, Newtonsoft.Json.JsonConvert.SerializeObject(json));
             }catch(Exception ex)
             {
                 throw ex;
